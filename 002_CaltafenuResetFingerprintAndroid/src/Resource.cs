@@ -1,0 +1,10 @@
+namespace Caltafen.uReset.Fingerprint.Android {
+
+	[System.CodeDom.Compiler.GeneratedCodeAttribute ("Xamarin.Android.Build.Tasks", "13.2.2.120")]
+	public partial class Resource {
+		static Resource ()
+		{
+			global::Android.Runtime.ResourceIdManager.UpdateIdValues ();
+		}
+	}
+}

@@ -1,0 +1,29 @@
+using Caltafen.uReset.Mobile.Services;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Caltafen.uReset.Authenticator
+{
+    [XamlFilePath("View\\InfoView.xaml")]
+    public partial class InformationView : ContentPage
+    {
+        InfoVm _vm;
+        public InformationView(IViewModelResolver<AuthenticatorSettings> viewModelResolver)
+        {
+            NavigationPage.SetHasNavigationBar(this, false);
+            // Null if the resolver returns another type. Nothing here dereferences it.
+            _vm = viewModelResolver.GetViewModel(ViewType.Info) as InfoVm;
+            BindingContext = _vm;
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Unlike the other screens, appearing does not call OnLoad.
+        /// </summary>
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            Tracer.Instance.LogMessage("InformationView: OnAppearing");
+        }
+    }
+}
