@@ -1,8 +1,7 @@
 using System.IO;
 using System.IO.IsolatedStorage;
-using Caltafen.uReset.Mobile.Services;
 
-namespace Caltafen.uReset.Fingerprint.Android
+namespace Caltafen.uReset.Mobile.Services
 {
     /// <summary>
     /// This is a helper class to persist data in isolated storage.
@@ -26,8 +25,9 @@ namespace Caltafen.uReset.Fingerprint.Android
         public void Save<T>(T data)
         {
             // FileMode.Create truncates an existing file, so each save fully replaces the previous
-            // contents.
-            using (var storage = IsolatedStorageFile.GetUserStoreForApplication())
+            // contents. The store is assembly-scoped: desktop Mono has no application-scoped one,
+            // and the phone's Mono keeps both in the app's own folder.
+            using (var storage = IsolatedStorageFile.GetUserStoreForAssembly())
             {
                 using (var stream = new IsolatedStorageFileStream(FileName, FileMode.Create, FileAccess.Write,
                            FileShare.None, storage))
@@ -45,7 +45,7 @@ namespace Caltafen.uReset.Fingerprint.Android
         {
             try
             {
-                using (var storage = IsolatedStorageFile.GetUserStoreForApplication())
+                using (var storage = IsolatedStorageFile.GetUserStoreForAssembly())
                 {
                     if (!FileExists(storage, FileName))
                     {
@@ -69,7 +69,7 @@ namespace Caltafen.uReset.Fingerprint.Android
         /// </summary>
         public void Delete()
         {
-            using (var storage = IsolatedStorageFile.GetUserStoreForApplication())
+            using (var storage = IsolatedStorageFile.GetUserStoreForAssembly())
             {
                 if (FileExists(storage, FileName))
                 {

@@ -1,0 +1,7 @@
+namespace Caltafen.uReset.Mobile.Services
+{
+    public interface IApplicationCloser
+    {
+        void CloseApplication(string url, string browserType);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Caltafen.uReset.Mobile.Services
+{
+    public interface IVersionProvider
+    {
+        string GetVersion();
+    }
+}

@@ -1,0 +1,14 @@
+namespace Caltafen.uReset.Mobile.Services
+{
+    public enum ViewType
+    {
+        SetupView,
+        GenerateCodeView,
+        EnrollmentInformationView,
+        LogView,
+        FingerprintEnrollmentView,
+        FingerprintAuthenticationView,
+        FingerprintInformationView,
+        FingerprintLogView
+    }
+}
