@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Caltafen.uReset.Authenticator
 {
-    [XamlFilePath("View\\InfoView.xaml")]
     public partial class InformationView : ContentPage
     {
         InfoVm _vm;
@@ -12,7 +11,7 @@ namespace Caltafen.uReset.Authenticator
         {
             NavigationPage.SetHasNavigationBar(this, false);
             // Null if the resolver returns another type. Nothing here dereferences it.
-            _vm = viewModelResolver.GetViewModel(ViewType.Info) as InfoVm;
+            _vm = viewModelResolver.GetViewModel(ViewType.EnrollmentInformationView) as InfoVm;
             BindingContext = _vm;
             InitializeComponent();
         }

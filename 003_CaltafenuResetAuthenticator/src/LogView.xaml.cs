@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Caltafen.uReset.Authenticator
 {
-    [XamlFilePath("View\\LogView.xaml")]
     public partial class AuthenticatorLogView : ContentPage
     {
         readonly LogVm _vm;
@@ -13,7 +12,7 @@ namespace Caltafen.uReset.Authenticator
             NavigationPage.SetHasNavigationBar(this, false);
             // The as cast yields null if the resolver returns another type, and OnAppearing would
             // then throw.
-            _vm = viewModelResolver.GetViewModel(ViewType.Log) as LogVm;
+            _vm = viewModelResolver.GetViewModel(ViewType.LogView) as LogVm;
             BindingContext = _vm;
             InitializeComponent();
         }

@@ -4,14 +4,13 @@ using Xamarin.Forms.Xaml;
 
 namespace Caltafen.uReset.Authenticator
 {
-    [XamlFilePath("View\\SetupView.xaml")]
     public partial class SetupSecretView : ContentPage
     {
         readonly SetupVm _authenticatorVm;
         public SetupSecretView(IViewModelResolver<AuthenticatorSettings> viewModelResolver)
         {
             NavigationPage.SetHasNavigationBar(this, false);
-            _authenticatorVm = viewModelResolver.GetViewModel(ViewType.AuthenticatorSettings) as SetupVm;
+            _authenticatorVm = viewModelResolver.GetViewModel(ViewType.SetupView) as SetupVm;
             // Set before InitializeComponent, so XAML bindings attach to this view model as they
             // are built.
             BindingContext = _authenticatorVm;

@@ -10,6 +10,7 @@ namespace Android.StandIn
     {
         private readonly object _lock = new object();
         private readonly Queue<Action> _queue = new Queue<Action>();
+        private readonly Queue<Action> _input = new Queue<Action>();
         private readonly List<Timer> _timers = new List<Timer>();
         private readonly Stopwatch _clock = Stopwatch.StartNew();
         private readonly Action<Exception> _onException;
@@ -34,6 +35,19 @@ namespace Android.StandIn
         }
 
         public override void Post(SendOrPostCallback d, object state) => Post(() => d(state));
+
+        /// <summary>
+        /// The user's input waits until the work before it is done and no timer is due, as a user
+        /// waits for the screen to settle.
+        /// </summary>
+        public void PostInput(Action action)
+        {
+            lock (_lock)
+            {
+                _input.Enqueue(action);
+                Monitor.PulseAll(_lock);
+            }
+        }
 
         public override void Send(SendOrPostCallback d, object state)
         {
@@ -151,6 +165,11 @@ namespace Android.StandIn
                         };
                     }
 
+                    if (_input.Count > 0)
+                    {
+                        return _input.Dequeue();
+                    }
+
                     var wake = next == null || next.Due > deadline ? deadline : next.Due;
                     if (wake <= now)
                     {
@@ -159,7 +178,7 @@ namespace Android.StandIn
 
                     var wait = wake - now;
                     Monitor.Wait(_lock, wait < TimeSpan.FromMinutes(1) ? wait : TimeSpan.FromMinutes(1));
-                    if (_clock.Elapsed >= deadline && _queue.Count == 0)
+                    if (_clock.Elapsed >= deadline && _queue.Count == 0 && _input.Count == 0)
                     {
                         return null;
                     }

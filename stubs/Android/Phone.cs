@@ -83,7 +83,12 @@ namespace Android.StandIn
         /// <summary>
         /// Hands a line to the phone as the user would type it.
         /// </summary>
-        public void Input(string line) => MainThread.Post(() => Handle(line));
+        public void Input(string line) => MainThread.PostInput(() => Handle(line));
+
+        /// <summary>
+        /// True while the camera or a prompt waits for the next line.
+        /// </summary>
+        public bool IsAsking => _lineWaiter != null;
 
         public bool RunUntil(Func<bool> condition, TimeSpan timeout)
         {

@@ -7,6 +7,9 @@ namespace Caltafen.uReset.Authenticator.Android {
 		
 		public partial class Style {
 			
+			// aapt resource value: 0x7F030000
+			public const int MainTheme = 2130903040;
+			
 			static Style() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
 			}

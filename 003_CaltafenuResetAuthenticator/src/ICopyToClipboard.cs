@@ -1,0 +1,7 @@
+namespace Caltafen.uReset.Authenticator
+{
+    public interface ICopyToClipboard
+    {
+        void CopyStringToClipboard(string text);
+    }
+}
