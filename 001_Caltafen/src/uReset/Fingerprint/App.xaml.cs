@@ -63,7 +63,7 @@ namespace Caltafen.uReset.Fingerprint
 			if (startedWithCustomUrl)
 			{
 				
-				var viewModel = viewModelResolver.GetViewModel(ViewType.Authentication) as FingerprintAuthenticationViewModel;
+				var viewModel = viewModelResolver.GetViewModel(ViewType.FingerprintAuthenticationView) as FingerprintAuthenticationViewModel;
 				viewModel?.SetStartedWithCustomUrl(returnUrl, appOpenedFromBrowserType, challenge);
 			}
 			
@@ -105,7 +105,7 @@ namespace Caltafen.uReset.Fingerprint
 
 		public void ToLogView()
 		{
-			var page = MobileApplicationServices<FingerprintSettings>.Instance.NavigationController.Views[ViewType.Log];
+			var page = MobileApplicationServices<FingerprintSettings>.Instance.NavigationController.Views[ViewType.FingerprintLogView];
 			
 			MainPage = new NavigationPage(page);
 		}
@@ -117,13 +117,13 @@ namespace Caltafen.uReset.Fingerprint
 		public void StartAuthenticate(string returnUrl, string appOpenedFromBrowserType, string challenge)
 		{
 			var viewModel = MobileApplicationServices<FingerprintSettings>.Instance.ViewModelResolver
-					.GetViewModel(ViewType.Authentication) as FingerprintAuthenticationViewModel;
+					.GetViewModel(ViewType.FingerprintAuthenticationView) as FingerprintAuthenticationViewModel;
 
 			viewModel?.SetStartedWithCustomUrl(returnUrl, appOpenedFromBrowserType, challenge);
 
 			var controller = MobileApplicationServices<FingerprintSettings>.Instance.NavigationController as FingerprintNavigationController;
 			var viewModelResolver = MobileApplicationServices<FingerprintSettings>.Instance.ViewModelResolver;
-			var authenticationPage = MobileApplicationServices<FingerprintSettings>.Instance.NavigationController.Views[ViewType.Authentication];
+			var authenticationPage = MobileApplicationServices<FingerprintSettings>.Instance.NavigationController.Views[ViewType.FingerprintAuthenticationView];
             // Assumes MainPage is a NavigationPage; any other page type makes this cast throw.
             var currentPage = ((NavigationPage) MainPage).CurrentPage;
 			var authenticationStartPage = controller?.InitialStartPage;
@@ -149,7 +149,7 @@ namespace Caltafen.uReset.Fingerprint
 				Tracer.Instance.LogMessage("App was started on authentication page but is currently on another page");
 				// The log page is shown for a moment so the old navigation stack is dropped before
 				// the controller is set up again.
-				var page = MobileApplicationServices<FingerprintSettings>.Instance.NavigationController.Views[ViewType.Log];
+				var page = MobileApplicationServices<FingerprintSettings>.Instance.NavigationController.Views[ViewType.FingerprintLogView];
 				MainPage = new NavigationPage(page);
 				controller?.InitializeForAuthentication(viewModelResolver, returnUrl, appOpenedFromBrowserType, challenge);
 
@@ -176,12 +176,12 @@ namespace Caltafen.uReset.Fingerprint
 		public void StartEnrollment(ParameterizedEnrollmentInformation info)
 		{
 			var viewModel = MobileApplicationServices<FingerprintSettings>.Instance.ViewModelResolver
-                .GetViewModel(ViewType.Enrollment) as FingerprintEnrollmentViewModel;
+                .GetViewModel(ViewType.FingerprintEnrollmentView) as FingerprintEnrollmentViewModel;
 
 			viewModel?.SetParameterizedEnrollmentInformation(info);
 
 			var controller = MobileApplicationServices<FingerprintSettings>.Instance.NavigationController as FingerprintNavigationController;
-			var enrollmentPage = MobileApplicationServices<FingerprintSettings>.Instance.NavigationController.Views[ViewType.Enrollment];
+			var enrollmentPage = MobileApplicationServices<FingerprintSettings>.Instance.NavigationController.Views[ViewType.FingerprintEnrollmentView];
             var currentPage = ((NavigationPage)MainPage).CurrentPage;
 			var enrollmentStartPage = controller?.InitialStartPage;
 
@@ -202,7 +202,7 @@ namespace Caltafen.uReset.Fingerprint
 			if (enrollmentStartPage == enrollmentPage && currentPage != enrollmentPage)
             {
                 Tracer.Instance.LogMessage("App is started on setup page but is currently on another page");
-                var page = MobileApplicationServices<FingerprintSettings>.Instance.NavigationController.Views[ViewType.Log];
+                var page = MobileApplicationServices<FingerprintSettings>.Instance.NavigationController.Views[ViewType.FingerprintLogView];
 				
                 MainPage = new NavigationPage(page);
                 controller?.InitializeWithParameterizedEnrollmentInformation();
@@ -238,7 +238,7 @@ namespace Caltafen.uReset.Fingerprint
 		    if (Device.RuntimePlatform == "Android")
 		    {
 		        var authenticationView = MobileApplicationServices<FingerprintSettings>.Instance.
-                    NavigationController.Views[ViewType.Authentication] as FingerprintAuthenticationView;
+                    NavigationController.Views[ViewType.FingerprintAuthenticationView] as FingerprintAuthenticationView;
                 var currentPage = ((NavigationPage) MainPage).CurrentPage;
                 if (currentPage == authenticationView && authenticationView != null)
                 {
@@ -259,7 +259,7 @@ namespace Caltafen.uReset.Fingerprint
                 _shouldForceLoad = false;
 
                 var enrollmentView = MobileApplicationServices<FingerprintSettings>.Instance.
-                    NavigationController.Views[ViewType.Enrollment] as FingerprintEnrollmentView;
+                    NavigationController.Views[ViewType.FingerprintEnrollmentView] as FingerprintEnrollmentView;
                 var currentPage = ((NavigationPage)MainPage).CurrentPage;
                 if (currentPage == enrollmentView)
                 {
@@ -268,7 +268,7 @@ namespace Caltafen.uReset.Fingerprint
                 }
 
                 var authenticationView = MobileApplicationServices<FingerprintSettings>.Instance
-                    .NavigationController.Views[ViewType.Authentication] as FingerprintAuthenticationView;
+                    .NavigationController.Views[ViewType.FingerprintAuthenticationView] as FingerprintAuthenticationView;
                 if (currentPage == authenticationView)
                 {
                     authenticationView?.ForceOnLoad();
@@ -278,7 +278,7 @@ namespace Caltafen.uReset.Fingerprint
 		    if (Device.RuntimePlatform == "Android")
 		    {
 		        var authenticationView = MobileApplicationServices<FingerprintSettings>.Instance.
-		            NavigationController.Views[ViewType.Authentication] as FingerprintAuthenticationView;
+		            NavigationController.Views[ViewType.FingerprintAuthenticationView] as FingerprintAuthenticationView;
 		        var currentPage = ((NavigationPage) MainPage).CurrentPage;
 		        if (currentPage == authenticationView && authenticationView != null)
 		        {
@@ -287,7 +287,7 @@ namespace Caltafen.uReset.Fingerprint
 		        }
 
 		        var enrollmentView = MobileApplicationServices<FingerprintSettings>.Instance.
-		            NavigationController.Views[ViewType.Enrollment] as FingerprintEnrollmentView;
+		            NavigationController.Views[ViewType.FingerprintEnrollmentView] as FingerprintEnrollmentView;
                 // On Android the flag is not cleared here, so a later resume can reload the
                 // enrollment view again.
                 if (_shouldForceLoad && currentPage == enrollmentView)

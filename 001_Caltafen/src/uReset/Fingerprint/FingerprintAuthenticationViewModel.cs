@@ -292,7 +292,7 @@ namespace Caltafen.uReset.Fingerprint
 
         private async Task SettingsActionToolbar()
         {
-            await this.Navigation.Navigate(ViewType.Settings);
+            await this.Navigation.Navigate(ViewType.FingerprintEnrollmentView);
         }
 
         /// <summary>

@@ -17,7 +17,7 @@ namespace Caltafen.uReset.Fingerprint.View
             _deviceSizeProvider = DependencyService.Get<IDeviceSizeProvider>();
             NavigationPage.SetHasNavigationBar(this, false);
             InitializeComponent();
-            _vm = viewModelResolver.GetViewModel(ViewType.Enrolment) as FingerprintEnrollmentViewModel;
+            _vm = viewModelResolver.GetViewModel(ViewType.FingerprintEnrollmentView) as FingerprintEnrollmentViewModel;
             BindingContext = _vm;
             // The view subscribes to the view model's changes and never unsubscribes, so the view
             // model keeps this page alive.

@@ -12,7 +12,7 @@ namespace Caltafen.uReset.Fingerprint.View
             InitializeComponent();
             // The resolver's result is cast with as, so a resolver returning another type leaves
             // _vm null and OnAppearing then throws.
-            _vm = viewModelResolver.GetViewModel(ViewType.FingerprintLog) as FingerprintLogViewModel;
+            _vm = viewModelResolver.GetViewModel(ViewType.FingerprintLogView) as FingerprintLogViewModel;
             BindingContext = _vm;
             NavigationPage.SetHasNavigationBar(this, false);
         }
