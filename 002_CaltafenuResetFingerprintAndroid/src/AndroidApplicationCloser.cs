@@ -1,5 +1,6 @@
 using Caltafen.uReset.Mobile.Services;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Caltafen.uReset.Fingerprint.Android.AndroidApplicationCloser))]
 namespace Caltafen.uReset.Fingerprint.Android
 {
     public class AndroidApplicationCloser : IApplicationCloser

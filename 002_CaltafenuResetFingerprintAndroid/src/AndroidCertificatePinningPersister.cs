@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Caltafen.uReset.Mobile.Services;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Caltafen.uReset.Fingerprint.Android.AndroidCertificatePinningPersister))]
 namespace Caltafen.uReset.Fingerprint.Android
 {
     /// <summary>

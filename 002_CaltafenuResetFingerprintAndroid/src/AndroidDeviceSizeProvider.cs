@@ -3,6 +3,7 @@ using Android.Views;
 using AndroidX.Window.Layout;
 using Caltafen.uReset.Mobile.Services.Interface;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Caltafen.uReset.Fingerprint.Android.AndroidDeviceSizeProvider))]
 namespace Caltafen.uReset.Fingerprint.Android
 {
     /// <summary>

@@ -2,6 +2,7 @@ using Android.App;
 using Android.OS;
 using AndroidX.Biometric;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Caltafen.uReset.Fingerprint.Android.AndroidFingerprintHardwareChecker))]
 namespace Caltafen.uReset.Fingerprint.Android
 {
     public class AndroidFingerprintHardwareChecker : IFingerprintHardwareChecker

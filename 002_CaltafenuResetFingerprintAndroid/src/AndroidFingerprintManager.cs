@@ -18,6 +18,7 @@ using Platform = Xamarin.Essentials.Platform;
 using Signature = Java.Security.Signature;
 using KeyProperties = Android.Security.Keystore.KeyProperties;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Caltafen.uReset.Fingerprint.Android.AndroidFingerprintManager))]
 namespace Caltafen.uReset.Fingerprint.Android
 {
     /// <summary>
@@ -111,7 +112,7 @@ namespace Caltafen.uReset.Fingerprint.Android
                     return string.Empty;
                 }
 
-                var result = await StartBiometricAuthentication(dataToSign, authCallbackVm, signature, isAuthenticationSignature);
+                var result = await StartBiometricAuthentication(dataToSign, authCallbackVm, signature, isAuthenticationSignature, _cancellationSignal);
                 return result;
             }
             catch (UnableToRecognizeFingerprintException)
@@ -167,7 +168,8 @@ namespace Caltafen.uReset.Fingerprint.Android
             string dataToSign,
             Action<FingerprintCallbackResult> authCallbackVm,
             Signature signature,
-            bool isAuthenticationSignature)
+            bool isAuthenticationSignature,
+            global::Android.OS.CancellationSignal cancellationSignal)
         {
             // Ties the signature to the prompt so the keystore unlocks the private key only after
             // a successful authentication.
@@ -184,6 +186,7 @@ namespace Caltafen.uReset.Fingerprint.Android
             // for the prompt to show.
             var biometricPrompt = new BiometricPrompt((FragmentActivity)MainActivity.Instance, ContextCompat.GetMainExecutor(global::Android.App.Application.Context), biometricAuthenticationCallback);
             biometricPrompt.Authenticate(promptInfo, cryptoObject);
+            cancellationSignal.CancelEvent += (sender, args) => biometricPrompt.CancelAuthentication();
             return biometricAuthenticationCallback.TaskCompletionSource.Task;
         }
 

@@ -8,6 +8,7 @@ using ZXing;
 using ZXing.Common;
 using ZXing.Mobile;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Caltafen.uReset.Fingerprint.Android.AndroidQrCodeScanner))]
 namespace Caltafen.uReset.Fingerprint.Android
 {
     public class AndroidQrCodeScanner : IQrCodeScanner

@@ -10,6 +10,7 @@ using Java.Lang;
 using Platform = Xamarin.Essentials.Platform;
 using Xamarin.Android.Net;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Caltafen.uReset.Fingerprint.Android.AndroidWebApiClient))]
 namespace Caltafen.uReset.Fingerprint.Android
 {
     public class AndroidWebApiClient : IWebApiClient

@@ -75,7 +75,7 @@ namespace Caltafen.uReset.Fingerprint.Android
         {
             if (ShouldUserGetANewTry())
             {
-                _authCallbackVm(new FingerprintCallbackResult(FingerprintAuthenticationCallbackStatus.Help, helpString, NumberOfTriesLeft));
+                _authCallbackVm(new FingerprintCallbackResult(FingerprintAuthenticationCallbackStatus.Error, helpString, NumberOfTriesLeft));
             }
             else
             {
@@ -87,7 +87,7 @@ namespace Caltafen.uReset.Fingerprint.Android
         {
             // The view model is told of success before signing, so it may show success even if
             // signing then throws.
-            _authCallbackVm(new FingerprintCallbackResult(FingerprintAuthenticationCallbackStatus.Succeed, NumberOfTriesLeft));
+            _authCallbackVm(new FingerprintCallbackResult(FingerprintAuthenticationCallbackStatus.Success, NumberOfTriesLeft));
 
             try
             {

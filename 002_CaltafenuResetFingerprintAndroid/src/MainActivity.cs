@@ -76,6 +76,7 @@ namespace Caltafen.uReset.Fingerprint.Android
             // Swaps the splash theme for the main theme before the base class inflates any views.
             SetTheme(Resource.Style.MainTheme);
             base.OnCreate(bundle);
+            AndroidEnvironment.UnhandledExceptionRaiser += HandleException;
 
             // On an unsupported device this calls Finish, but startup still continues below.
             IsPlayServicesAvailable();

@@ -1,6 +1,7 @@
 using System.Reflection;
 using Caltafen.uReset.Mobile.Services;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Caltafen.uReset.Fingerprint.Android.VersionProvider))]
 namespace Caltafen.uReset.Fingerprint.Android
 {
     public class VersionProvider : IVersionProvider

@@ -220,6 +220,8 @@ namespace Android.Content
     public abstract class Context : Java.Lang.Object
     {
         public const string ClipboardService = "clipboard";
+        public const string NotificationService = "notification";
+        public const string PowerService = "power";
 
         public virtual Context ApplicationContext => Phone.Current.ApplicationContext;
 

@@ -6,7 +6,7 @@ using Android.StandIn;
 
 namespace AndroidX.Core.Content
 {
-    public static class ContextCompat
+    public static partial class ContextCompat
     {
         public static Permission CheckSelfPermission(Context context, string permission) => Phone.Current.CheckPermission(permission);
     }

@@ -123,7 +123,7 @@ namespace Android.StandIn
                 case Context.ClipboardService:
                     return _clipboard;
                 default:
-                    return null;
+                    return GetDeviceService(name);
             }
         }
 
@@ -264,9 +264,17 @@ namespace Android.StandIn
                     break;
                 case "sleep":
                     Foreground?.PerformPause();
+                    IsScreenOn = false;
                     break;
                 case "resume":
+                    TurnScreenOn();
                     Foreground?.PerformResume();
+                    break;
+                case "push":
+                    Push(argument);
+                    break;
+                case "newtoken":
+                    Task.Run(() => NewPushToken());
                     break;
                 case "show":
                     _shownText = null;
@@ -275,7 +283,7 @@ namespace Android.StandIn
                     Stop();
                     break;
                 default:
-                    Print("(commands: tap X, type X=value, back, link <uri>, sleep, resume, show, quit)");
+                    Print("(commands: tap X, type X=value, back, link <uri>, push <title>|<body>, newtoken, sleep, resume, show, quit)");
                     break;
             }
         }

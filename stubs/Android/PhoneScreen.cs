@@ -96,9 +96,11 @@ namespace Android.StandIn
             return text.ToString();
         }
 
-        private static IEnumerable<Element> Visible(Element element)
+        private static IEnumerable<Element> Visible(Element element) => Tree(element, true);
+
+        private static IEnumerable<Element> Tree(Element element, bool visibleOnly)
         {
-            if (element is VisualElement visual && !visual.IsVisible)
+            if (visibleOnly && element is VisualElement visual && !visual.IsVisible)
             {
                 yield break;
             }
@@ -106,7 +108,7 @@ namespace Android.StandIn
             yield return element;
             foreach (var child in ((IElementController)element).LogicalChildren)
             {
-                foreach (var descendant in Visible(child))
+                foreach (var descendant in Tree(child, visibleOnly))
                 {
                     yield return descendant;
                 }

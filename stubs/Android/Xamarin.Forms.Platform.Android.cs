@@ -224,6 +224,7 @@ namespace AndroidX.Fragment.App
 {
     public class FragmentActivity : global::Android.App.Activity
     {
+        public AndroidX.Lifecycle.Lifecycle Lifecycle => new AndroidX.Lifecycle.ActivityLifecycle(this);
     }
 }
 

@@ -8,6 +8,7 @@ using Firebase.Messaging;
 using Caltafen.uReset.Mobile.Services;
 using Caltafen.uReset.Mobile.Services.Interface;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Caltafen.uReset.Fingerprint.Android._lib.AndroidPushNotificationProvider))]
 namespace Caltafen.uReset.Fingerprint.Android._lib
 {
     public class AndroidPushNotificationProvider : IPushNotificationProvider

@@ -5,7 +5,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Color = Android.Graphics.Color;
 
-[assembly: ExportRenderer(typeof(ContentView), typeof(CustomFrameRenderer))]
+[assembly: ExportRenderer(typeof(ContentView), typeof(Caltafen.uReset.Fingerprint.CustomFrameRenderer))]
 namespace Caltafen.uReset.Fingerprint
 {
     /// <summary>
