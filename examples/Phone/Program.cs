@@ -8,7 +8,8 @@ internal static class Program
 {
     private static readonly Dictionary<string, Assembly> Apps = new Dictionary<string, Assembly>
     {
-        ["authenticator"] = typeof(Caltafen.uReset.Authenticator.Android.MainActivity).Assembly
+        ["authenticator"] = typeof(Caltafen.uReset.Authenticator.Android.MainActivity).Assembly,
+        ["fingerprint"] = typeof(Caltafen.uReset.Fingerprint.Android.MainActivity).Assembly
     };
 
     private static int Main(string[] args)
