@@ -6,11 +6,8 @@ using Android.StandIn;
 
 namespace Java.Lang
 {
-    public class Object : IDisposable
+    public class Object
     {
-        public void Dispose()
-        {
-        }
     }
 
     public class RuntimeException : System.Exception

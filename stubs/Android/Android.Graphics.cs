@@ -109,15 +109,14 @@ namespace Android.Graphics
         public Shader SetShader(Shader shader) => Shader = shader;
     }
 
+    /// <summary>
+    /// The phone draws no views, so no canvas is handed to a renderer.
+    /// </summary>
     public class Canvas : Java.Lang.Object
     {
-        internal Canvas(Bitmap bitmap)
+        private Canvas()
         {
-            Width = bitmap.Width;
-            Height = bitmap.Height;
         }
-
-        public int Width { get; }
 
         public int Height { get; }
 
@@ -217,7 +216,6 @@ namespace Android.Widget
         public sealed class ScaleType : Java.Lang.Object
         {
             public static readonly ScaleType FitXy = new ScaleType();
-            public static readonly ScaleType Center = new ScaleType();
         }
     }
 

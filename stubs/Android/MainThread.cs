@@ -110,13 +110,12 @@ namespace Android.StandIn
                     try
                     {
                         work();
+                        _afterWork();
                     }
                     catch (Exception e)
                     {
                         _onException(e);
                     }
-
-                    _afterWork();
                 }
 
                 return true;

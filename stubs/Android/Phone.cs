@@ -71,7 +71,7 @@ namespace Android.StandIn
             CopyExtras(extras, intent);
             var type = link == null
                 ? app.GetTypes().First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true)
-                : Resolve(intent);
+                : Resolve(intent) ?? throw new ArgumentException("No activity takes " + link);
             MainThread.Post(() => Start(type, intent));
         }
 
@@ -209,18 +209,15 @@ namespace Android.StandIn
             activity.PerformResume();
         }
 
+        /// <summary>
+        /// The activity whose intent filter takes the link, or null.
+        /// </summary>
         private Type Resolve(Intent intent)
         {
-            var type = (_app ?? Foreground?.GetType().Assembly)?.GetTypes().FirstOrDefault(t => t.GetCustomAttributes<IntentFilterAttribute>().Any(f =>
+            return (_app ?? Foreground?.GetType().Assembly)?.GetTypes().FirstOrDefault(t => t.GetCustomAttributes<IntentFilterAttribute>().Any(f =>
                 f.Actions.Contains(intent.Action) &&
                 string.Equals(f.DataScheme, intent.Data?.Scheme, StringComparison.OrdinalIgnoreCase) &&
                 (f.DataHosts == null || f.DataHosts.Contains(intent.Data?.Host, StringComparer.OrdinalIgnoreCase))));
-            if (type == null)
-            {
-                throw new InvalidOperationException("No activity takes " + intent.DataString);
-            }
-
-            return type;
         }
 
         private static void CopyExtras(Android.OS.Bundle extras, Intent intent)
@@ -260,7 +257,16 @@ namespace Android.StandIn
                     break;
                 case "link":
                     var intent = new Intent(Intent.ActionView, Android.Net.Uri.Parse(argument));
-                    Start(Resolve(intent), intent);
+                    var type = Resolve(intent);
+                    if (type == null)
+                    {
+                        Print("(no app takes " + argument + ")");
+                    }
+                    else
+                    {
+                        Start(type, intent);
+                    }
+
                     break;
                 case "sleep":
                     Foreground?.PerformPause();

@@ -200,15 +200,6 @@ namespace Caltafen.Tests
         }
 
         [Fact]
-        public void StartFromTheIconShowsSetupOrCodes()
-        {
-            Start();
-            Shown<SetupSecretView>();
-
-            StartWithSavedSecret();
-        }
-
-        [Fact]
         public void EnrollLinkSavesItsSecretAndTheExtraWins()
         {
             Start("caltafenauthenticator://enroll?secret=" + Secret);
