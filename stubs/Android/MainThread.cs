@@ -107,15 +107,8 @@ namespace Android.StandIn
                         continue;
                     }
 
-                    try
-                    {
-                        work();
-                        _afterWork();
-                    }
-                    catch (Exception e)
-                    {
-                        _onException(e);
-                    }
+                    Run(work);
+                    Run(_afterWork);
                 }
 
                 return true;
@@ -124,6 +117,18 @@ namespace Android.StandIn
             {
                 _thread = previousThread;
                 SetSynchronizationContext(previous);
+            }
+        }
+
+        private void Run(Action work)
+        {
+            try
+            {
+                work();
+            }
+            catch (Exception e)
+            {
+                _onException(e);
             }
         }
 
