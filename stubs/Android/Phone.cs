@@ -30,7 +30,6 @@ namespace Android.StandIn
 
         private readonly List<Activity> _activities = new List<Activity>();
         private readonly HashSet<string> _grantedPermissions = new HashSet<string>();
-        private readonly ClipboardManager _clipboard = new ClipboardManager();
         private Action<string> _lineWaiter;
         private Assembly _app;
         private bool _off;
@@ -115,17 +114,6 @@ namespace Android.StandIn
         }
 
         public void Stop() => _off = true;
-
-        internal Java.Lang.Object GetSystemService(string name)
-        {
-            switch (name)
-            {
-                case Context.ClipboardService:
-                    return _clipboard;
-                default:
-                    return GetDeviceService(name);
-            }
-        }
 
         internal Permission CheckPermission(string permission) =>
             _grantedPermissions.Contains(permission) ? Permission.Granted : Permission.Denied;

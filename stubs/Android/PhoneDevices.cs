@@ -1,5 +1,5 @@
-// Stands in for the phone's parts the Fingerprint head uses: its fingerprint prompt, screen power, system services, the
-// main executor, and Firebase messaging (its token and the messages pushed to the app).
+// Stands in for the phone's parts the apps use: its fingerprint prompt, screen power, system services (clipboard,
+// notifications, power), the main executor, and Firebase messaging (its token and the messages pushed to the app).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -19,6 +19,7 @@ namespace Android.StandIn
     public sealed partial class Phone
     {
         private const int PromptAttempts = 5;
+        private readonly ClipboardManager _clipboard = new ClipboardManager();
         private readonly NotificationManager _notificationManager = new NotificationManager();
         private readonly Android.OS.PowerManager _powerManager = new Android.OS.PowerManager();
         private BiometricPrompt _prompt;
@@ -164,10 +165,12 @@ namespace Android.StandIn
             });
         }
 
-        private Java.Lang.Object GetDeviceService(string name)
+        internal Java.Lang.Object GetSystemService(string name)
         {
             switch (name)
             {
+                case Context.ClipboardService:
+                    return _clipboard;
                 case Context.NotificationService:
                     return _notificationManager;
                 case Context.PowerService:

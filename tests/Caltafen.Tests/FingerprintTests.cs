@@ -247,8 +247,7 @@ namespace Caltafen.Tests
             var old = Settings.DevicePushNotificationToken;
 
             Input("newtoken");
-            Until(() => Settings.DevicePushNotificationToken != old);
-            Assert.Equal(Settings.DevicePushNotificationToken, _server.DeviceToken(userId));
+            Until(() => Settings.DevicePushNotificationToken is string token && token != old && token == _server.DeviceToken(userId));
 
             _persister.Save(new FingerprintSettings(Settings.Url, userId, "stale"));
             Input("newtoken");
