@@ -382,7 +382,7 @@ namespace Android.App
         /// <summary>
         /// The Xamarin.Forms application the activity loaded, if any.
         /// </summary>
-        internal Xamarin.Forms.Application FormsApplication { get; set; }
+        internal Xamarin.Forms.Application FormsApplication { get; private set; }
 
         private bool _formsApplicationStarted;
 
@@ -409,6 +409,16 @@ namespace Android.App
 
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, [Android.Runtime.GeneratedEnum] Permission[] grantResults)
         {
+        }
+
+        /// <summary>
+        /// What the Forms activities' LoadApplication does: the app becomes the current one and
+        /// this activity shows its MainPage.
+        /// </summary>
+        internal void LoadFormsApplication(Xamarin.Forms.Application application)
+        {
+            FormsApplication = application;
+            Xamarin.Forms.Application.Current = application;
         }
 
         internal void PerformCreate() => OnCreate(null);

@@ -239,13 +239,16 @@ namespace AndroidX.Core.App
         public const int VisibilityPublic = 1;
         public const int PriorityHigh = 1;
 
+        /// <summary>
+        /// Before channels, a notification carries no channel id.
+        /// </summary>
         public class Builder : Java.Lang.Object
         {
-            private string _title;
-            private string _text;
+            private readonly Notification.Builder _builder;
 
             public Builder(Android.Content.Context context)
             {
+                _builder = new Notification.Builder(context, null);
             }
 
             public Builder SetSound(Android.Net.Uri sound) => this;
@@ -260,17 +263,17 @@ namespace AndroidX.Core.App
 
             public Builder SetContentTitle(string title)
             {
-                _title = title;
+                _builder.SetContentTitle(title);
                 return this;
             }
 
             public Builder SetContentText(string text)
             {
-                _text = text;
+                _builder.SetContentText(text);
                 return this;
             }
 
-            public Notification Build() => new Notification(null, _title, _text);
+            public Notification Build() => _builder.Build();
         }
     }
 }

@@ -203,20 +203,12 @@ namespace Xamarin.Forms.Platform.Android
 {
     public class FormsApplicationActivity : global::Android.App.Activity
     {
-        protected void LoadApplication(Xamarin.Forms.Application application)
-        {
-            FormsApplication = application;
-            Xamarin.Forms.Application.Current = application;
-        }
+        protected void LoadApplication(Xamarin.Forms.Application application) => LoadFormsApplication(application);
     }
 
     public class FormsAppCompatActivity : AndroidX.AppCompat.App.AppCompatActivity
     {
-        protected void LoadApplication(Xamarin.Forms.Application application)
-        {
-            FormsApplication = application;
-            Xamarin.Forms.Application.Current = application;
-        }
+        protected void LoadApplication(Xamarin.Forms.Application application) => LoadFormsApplication(application);
     }
 }
 
