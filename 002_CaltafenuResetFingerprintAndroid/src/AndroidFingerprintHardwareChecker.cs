@@ -15,7 +15,7 @@ namespace Caltafen.uReset.Fingerprint.Android
         {
             var result = BiometricManager.From(Application.Context).CanAuthenticate(BiometricManager.Authenticators.BiometricWeak);
 
-            if (result == BiometricManager.BiometricErrorHwNotPresent)
+            if (result == BiometricManager.BiometricErrorNoHardware)
             {
                 return false;
             }

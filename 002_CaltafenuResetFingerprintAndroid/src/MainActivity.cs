@@ -211,7 +211,7 @@ namespace Caltafen.uReset.Fingerprint.Android
         }
 
         // Returns null unless both stsUrl and userId are non-empty. Extras, when present,
-        // overwrite every query value, even with empty strings.
+        // overwrite the query values they hold.
         private static ParameterizedEnrollmentInformation CreateParameterizedEnrollmentInformation(Intent intent)
         {
             var stsUrl = string.Empty;
@@ -246,12 +246,11 @@ namespace Caltafen.uReset.Fingerprint.Android
             {
                 Tracer.Instance.LogMessage("Intent extra is not null");
 
-                // A bundle with no enrollment keys still clears the values read from the query
-                // string.
-                stsUrl = GetStringFromExtra(extras, "stsUrl");
-                userId = GetStringFromExtra(extras, "userId");
-                returnUrl = GetStringFromExtra(extras, "returnUrl");
-                browserType = GetStringFromExtra(extras, "browserType");
+                // A bundle with no enrollment keys keeps the values read from the query string.
+                stsUrl = GetStringFromExtra(extras, "stsUrl", stsUrl);
+                userId = GetStringFromExtra(extras, "userId", userId);
+                returnUrl = GetStringFromExtra(extras, "returnUrl", returnUrl);
+                browserType = GetStringFromExtra(extras, "browserType", browserType);
 
                 var usePushString = extras.GetString("push");
                 if (!string.IsNullOrWhiteSpace(usePushString))
@@ -272,8 +271,8 @@ namespace Caltafen.uReset.Fingerprint.Android
             return null;
         }
 
-        // Null and whitespace values both come back as an empty string, never as null.
-        private static string GetStringFromExtra(Bundle extras, string type)
+        // Null and whitespace values both come back as the fallback, an empty string unless given.
+        private static string GetStringFromExtra(Bundle extras, string type, string fallback = "")
         {
             var value = extras.GetString(type);
             if (!string.IsNullOrWhiteSpace(value))
@@ -282,7 +281,7 @@ namespace Caltafen.uReset.Fingerprint.Android
                 return value;
             }
 
-            return string.Empty;
+            return fallback;
         }
 
         private void GetIntentFromPushNotification()

@@ -53,8 +53,11 @@ namespace Caltafen.uReset.Fingerprint.Android
                     throw new Exception("Error retrieving " + FormsControl.SvgPath +
                                         " make sure Build Action is Embedded Resource");
 
-                // Reads the SVG at 160 dpi, so one SVG unit maps to one dp.
-                Graphic graphic = new SvgReader(new StreamReader(svgStream), 160d).Graphic;
+                // Reads the SVG at 160 dpi, so one SVG unit maps to one dp. Closing the reader closes
+                // the resource stream.
+                Graphic graphic;
+                using (var svgReader = new StreamReader(svgStream))
+                    graphic = new SvgReader(svgReader, 160d).Graphic;
                 var mainContext = MainActivity.Instance;
                 var metrics =
                     AndroidX.Window.Layout.WindowMetricsCalculator.Companion.OrCreate.ComputeCurrentWindowMetrics(

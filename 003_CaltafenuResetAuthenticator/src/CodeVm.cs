@@ -102,8 +102,8 @@ namespace Caltafen.uReset.Authenticator
                 {
                     _secret = trimmedSecret;                    
                     _isTimerActive = true;
-                    // Ticks every 100 ms so the progress circle moves smoothly. The timer keeps
-                    // running while Tick returns true, whatever the value of _isTimerActive.
+                    // Ticks every 100 ms so the progress circle moves smoothly. The timer stops at
+                    // its first tick after PageDisappear clears _isTimerActive.
                     Device.StartTimer(TimeSpan.FromMilliseconds(100), Tick);
                 }
             }
@@ -114,7 +114,7 @@ namespace Caltafen.uReset.Authenticator
             OnPropertyChanged(nameof(PartOfIntervalEllapsed));
             OnPropertyChanged(nameof(Code));
             OnPropertyChanged(nameof(WasCodeCopiedRecently));
-            return true;
+            return _isTimerActive;
         }
 
         public void PageDisappear()

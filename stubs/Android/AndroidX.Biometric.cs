@@ -96,7 +96,6 @@ namespace AndroidX.Biometric
         public const int BiometricErrorHwUnavailable = 1;
         public const int BiometricErrorNoneEnrolled = 11;
         public const int BiometricErrorNoHardware = 12;
-        public const int BiometricErrorHwNotPresent = BiometricErrorNoHardware;
 
         private BiometricManager()
         {

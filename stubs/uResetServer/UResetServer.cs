@@ -151,9 +151,11 @@ namespace Caltafen.uReset.Server
             }
             catch (Exception e) when (e is JsonException || e is FormatException || e is ArgumentException || e is KeyNotFoundException)
             {
+                // A client that takes JSON gets the error as a JSON object, as from a web API.
                 status = e is KeyNotFoundException ? 404 : 400;
-                contentType = "text/plain";
-                answer = e.Message;
+                var json = request.AcceptTypes?.Contains("application/json") == true;
+                contentType = json ? "application/json" : "text/plain";
+                answer = json ? JsonConvert.SerializeObject(new { Message = e.Message }) : e.Message;
             }
 
             _log.WriteLine($"{request.HttpMethod} {path} -> {status} {answer.Split('\n')[0]}");

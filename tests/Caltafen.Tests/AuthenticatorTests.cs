@@ -36,6 +36,12 @@ namespace Caltafen.Tests
             Shown<GenerateCodeView>();
         }
 
+        private static void AssertIsACodeOf(string secret, string code)
+        {
+            var totp = new Totp(Base32Encoding.ToBytes(secret));
+            Assert.Contains(code.Replace(" ", string.Empty), new[] { totp.ComputeTotp(DateTime.UtcNow.AddSeconds(-1)), totp.ComputeTotp() });
+        }
+
         [Fact]
         public void TypedSecretIsSavedAndItsCodesShown()
         {
@@ -47,16 +53,16 @@ namespace Caltafen.Tests
             var code = (CodeVm)Shown<GenerateCodeView>().BindingContext;
             Assert.Equal(Secret, Saved);
             Until(() => code.Code != string.Empty);
-            var totp = new Totp(Base32Encoding.ToBytes(Secret));
-            Assert.Contains(code.Code.Replace(" ", string.Empty), new[] { totp.ComputeTotp(DateTime.UtcNow.AddSeconds(-1)), totp.ComputeTotp() });
+            AssertIsACodeOf(Secret, code.Code);
             Assert.Matches("^[0-9]{3} [0-9]{3}$", code.Code);
             Assert.InRange(code.PartOfIntervalEllapsed, 0, 1);
         }
 
         [Fact]
-        public void EmptyAndIllegalSecretsAreRefused()
+        public void EmptyAndIllegalSecretsAreRefusedAndTheWorkingOneStays()
         {
-            Start();
+            StartWithSavedSecret();
+            Input("tap Next");
             Shown<SetupSecretView>();
 
             Input("tap Enter secret", "tap Save");
@@ -64,7 +70,12 @@ namespace Caltafen.Tests
 
             Input("type Secret=ABC1!", "tap Save");
             Shows("The secret contains illegal characters");
-            Assert.Null(Saved);
+            Assert.Equal(Secret, Saved);
+
+            Input("tap Back");
+            var code = (CodeVm)Shown<GenerateCodeView>().BindingContext;
+            Until(() => code.Code != string.Empty);
+            AssertIsACodeOf(Secret, code.Code);
         }
 
         [Fact]
@@ -128,9 +139,16 @@ namespace Caltafen.Tests
         public void PagesLeadFromCodeToSetupToInformationToTheHiddenLogAndBack()
         {
             StartWithSavedSecret();
+            var code = (CodeVm)Phone.ShownPage.BindingContext;
+            var ticks = 0;
+            code.PropertyChanged += (sender, args) => ticks++;
 
             Input("tap Next");
             Shown<SetupSecretView>();
+            // The code page's timer stops once it is left, at its next tick.
+            Phone.RunUntil(() => false, TimeSpan.FromMilliseconds(300));
+            ticks = 0;
+            Assert.False(Phone.RunUntil(() => ticks > 0, TimeSpan.FromMilliseconds(500)));
             Input("tap Next");
             var information = (InfoVm)Shown<InformationView>().BindingContext;
             Assert.Equal("1.0.0.0", information.VersionNumber);
@@ -149,6 +167,7 @@ namespace Caltafen.Tests
             Input("tap Back");
             Shown<GenerateCodeView>();
             Assert.Equal(new[] { ViewType.GenerateCodeView }, Navigation.PageStack.ToArray());
+            Until(() => ticks > 0);
         }
 
         private void Call(Action<App> start, ViewType shown, params ViewType[] stack)

@@ -134,7 +134,7 @@ namespace Caltafen.Tests
         }
 
         [Fact]
-        public void RejectsByTheRejectButtonAndByDeclineOnThePrompt()
+        public void RejectsByTheRejectButtonByDeclineOnThePromptAndByCancel()
         {
             var userId = Enroll(ChallengeType.NumberInput, out _);
             Decides();
@@ -146,6 +146,12 @@ namespace Caltafen.Tests
             Input("tap Back");
             Answer("c");
             Until(() => _server.SignInOutcome(userId) == "Rejected");
+
+            _server.OpenSignIn(userId, ChallengeType.None);
+            Input("tap Back");
+            Until(() => Phone.IsAsking);
+            Phone.Post(() => Authentication.CancelAuthenticationCommand.Execute(null));
+            Until(() => !Phone.IsAsking && _server.SignInOutcome(userId) == "Rejected");
         }
 
         [Fact]
@@ -295,7 +301,7 @@ namespace Caltafen.Tests
         }
 
         [Fact]
-        public void OldFingerprintAddressIsMigratedAtStart()
+        public void OldFingerprintAddressIsMigratedAtStartAndAnAddressNotServedFailsThePoll()
         {
             var userId = Enroll(ChallengeType.NumberInput, out _);
             _persister.Save(new FingerprintSettings(_server.StsUrl + "/fingerprint", userId, Settings.DevicePushNotificationToken));
@@ -306,6 +312,13 @@ namespace Caltafen.Tests
             Shown<FingerprintAuthenticationView>();
             Assert.Equal(_server.StsUrl + "/Authentication", Settings.Url);
             Decides();
+
+            _persister.Save(new FingerprintSettings(_server.StsUrl + "/fingerprintapp/fingerprint", userId, Settings.DevicePushNotificationToken));
+            Restart();
+            Start();
+
+            Shows("Unable to get the Fingerprint authentication information, please try again");
+            Assert.Equal(_server.StsUrl + "/fingerprintapp/Authentication", Settings.Url);
         }
 
         [Fact]
@@ -328,7 +341,7 @@ namespace Caltafen.Tests
         }
 
         [Fact]
-        public void LinkExtrasWinOverItsQueryAndALinkMissingKeysStartsPlainly()
+        public void LinkExtrasWinOverItsQueryOrKeepItAndALinkMissingKeysStartsPlainly()
         {
             Start("caltafenfingerprint://enroll?stsUrl=" + Uri.EscapeDataString(_server.StsUrl));
             var enrollment = (FingerprintEnrollmentViewModel)Shown<FingerprintEnrollmentView>().BindingContext;
@@ -344,6 +357,13 @@ namespace Caltafen.Tests
             Start($"caltafenfingerprint://enroll?stsUrl=http%3A%2F%2F127.0.0.1%3A{FreePort()}&userId={Guid.NewGuid()}", extras);
             Answer("y");
             Until(() => _server.IsEnrolled(user.UserId));
+
+            var next = _server.Enroll();
+            var browserExtras = new Bundle();
+            browserExtras.PutString("com.android.browser.application_id", "com.android.chrome");
+            Start(next.Link, browserExtras);
+            Answer("y");
+            Until(() => _server.IsEnrolled(next.UserId));
         }
     }
 }

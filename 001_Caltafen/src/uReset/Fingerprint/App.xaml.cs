@@ -89,11 +89,10 @@ namespace Caltafen.uReset.Fingerprint
 
 			Tracer.Instance.LogMessage("Current base url: " + url);
 
-			// The replace below affects every "/fingerprint" match regardless of case, not only
-			// the trailing one.
+			// Only the trailing "/fingerprint" is replaced, regardless of case.
 			if (!url.ToLower().EndsWith("/fingerprint")) return false;
 			
-			var newUrl = Regex.Replace(url, "/fingerprint", "/Authentication", RegexOptions.IgnoreCase);
+			var newUrl = Regex.Replace(url, "/fingerprint$", "/Authentication", RegexOptions.IgnoreCase);
 
 			Tracer.Instance.LogMessage("Migrating base url from: " + settings.Url + " to: " + newUrl);
 
@@ -288,10 +287,10 @@ namespace Caltafen.uReset.Fingerprint
 
 		        var enrollmentView = MobileApplicationServices<FingerprintSettings>.Instance.
 		            NavigationController.Views[ViewType.FingerprintEnrollmentView] as FingerprintEnrollmentView;
-                // On Android the flag is not cleared here, so a later resume can reload the
-                // enrollment view again.
+                // Cleared before reloading, as on iOS, so the forced load happens once per link.
                 if (_shouldForceLoad && currentPage == enrollmentView)
                 {
+                    _shouldForceLoad = false;
                     enrollmentView.ForceOnLoad();
 		        }
 		    }

@@ -39,6 +39,11 @@ namespace Caltafen.uReset.Fingerprint
 
         private bool _isPendingRequest;
 
+        /// <summary>
+        /// Counts the polling timers started; only the latest one keeps running.
+        /// </summary>
+        private int _pollingRound;
+
         private bool _isWorking;
 
         private string _returnUrl;
@@ -560,8 +565,10 @@ namespace Caltafen.uReset.Fingerprint
 
                 switch (completeAuthStatus)
                 {
-                    // Returns with no change to the UI or IsWorking.
+                    // Polling has already stopped, so the restart button is shown.
                     case AuthenticationStatus.NoSession:
+                        InformationText = "Tap the back button to try to log in again.";
+                        ShowRestartButton = true;
                         return;
                     case AuthenticationStatus.Authenticated:
                         Tracer.Instance.LogMessage("Successfully authenticated!");
@@ -936,7 +943,8 @@ namespace Caltafen.uReset.Fingerprint
 
         /// <summary>
         /// Polls once now, then every 5 seconds until IsWorking goes false. The IsWorking guard
-        /// stops a second timer from stacking on a running one.
+        /// stops a second timer from stacking on a running one, and a timer from an earlier round
+        /// stops at its next tick.
         /// </summary>
         private void SetupAuthenticationRequestPolling()
         {
@@ -959,7 +967,8 @@ namespace Caltafen.uReset.Fingerprint
                 Device.BeginInvokeOnMainThread(async () => await this.StartAuthentication());
             }
 
-            Device.StartTimer(TimeSpan.FromSeconds(NumberOfSecondsForPolling), Callback);
+            var round = ++this._pollingRound;
+            Device.StartTimer(TimeSpan.FromSeconds(NumberOfSecondsForPolling), () => round == this._pollingRound && Callback());
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Net;
 using System.Net.Http;
 using System.Text;
 using System.Net.Http.Headers;
@@ -50,9 +51,12 @@ namespace Caltafen.uReset.Fingerprint
                     };
 
                     var httpResponse = await httpClient.SendAsync(httpRequestMessage);
+                    // An error answer is a failure, not a result; callers catch it as a WebException.
+                    if (!httpResponse.IsSuccessStatusCode)
+                    {
+                        throw new WebException($"The server answered {(int)httpResponse.StatusCode} ({httpResponse.ReasonPhrase})", WebExceptionStatus.ProtocolError);
+                    }
 
-                    // The status code is never checked, so an error response's body is
-                    // deserialized into TOut like any other.
                     using (var stream = await httpResponse.Content.ReadAsStreamAsync())
                     {
                         var sr = new StreamReader(stream);
@@ -95,6 +99,10 @@ namespace Caltafen.uReset.Fingerprint
                     var httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, uri);
 
                     var httpResponse = await httpClient.SendAsync(httpRequestMessage);
+                    if (!httpResponse.IsSuccessStatusCode)
+                    {
+                        throw new WebException($"The server answered {(int)httpResponse.StatusCode} ({httpResponse.ReasonPhrase})", WebExceptionStatus.ProtocolError);
+                    }
 
                     using (var stream = await httpResponse.Content.ReadAsStreamAsync())
                     {

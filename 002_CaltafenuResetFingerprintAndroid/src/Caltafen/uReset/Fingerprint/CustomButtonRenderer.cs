@@ -29,6 +29,10 @@ namespace Caltafen.uReset.Fingerprint
         {
             base.OnElementChanged(e);
 
+            // The replaced element no longer reports its size here.
+            if (e.OldElement is CustomButton oldButton)
+                oldButton.SizeRequested -= SizeRequestedUpdateText;
+
             // The native control can be null, in which case neither the background nor the size
             // handler is set.
             if (Control != null)
