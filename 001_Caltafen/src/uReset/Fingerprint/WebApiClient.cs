@@ -51,11 +51,7 @@ namespace Caltafen.uReset.Fingerprint
                     };
 
                     var httpResponse = await httpClient.SendAsync(httpRequestMessage);
-                    // An error answer is a failure, not a result; callers catch it as a WebException.
-                    if (!httpResponse.IsSuccessStatusCode)
-                    {
-                        throw new WebException($"The server answered {(int)httpResponse.StatusCode} ({httpResponse.ReasonPhrase})", WebExceptionStatus.ProtocolError);
-                    }
+                    ThrowForErrorStatus(httpResponse);
 
                     using (var stream = await httpResponse.Content.ReadAsStreamAsync())
                     {
@@ -99,10 +95,7 @@ namespace Caltafen.uReset.Fingerprint
                     var httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, uri);
 
                     var httpResponse = await httpClient.SendAsync(httpRequestMessage);
-                    if (!httpResponse.IsSuccessStatusCode)
-                    {
-                        throw new WebException($"The server answered {(int)httpResponse.StatusCode} ({httpResponse.ReasonPhrase})", WebExceptionStatus.ProtocolError);
-                    }
+                    ThrowForErrorStatus(httpResponse);
 
                     using (var stream = await httpResponse.Content.ReadAsStreamAsync())
                     {
@@ -133,6 +126,17 @@ namespace Caltafen.uReset.Fingerprint
                 }                
                 throw; // Rethrows the exception with the original stack trace
             } 
+        }
+
+        /// <summary>
+        /// An error answer is a failure, not a result; callers catch it as a WebException.
+        /// </summary>
+        private static void ThrowForErrorStatus(HttpResponseMessage httpResponse)
+        {
+            if (!httpResponse.IsSuccessStatusCode)
+            {
+                throw new WebException($"The server answered {(int)httpResponse.StatusCode} ({httpResponse.ReasonPhrase})", WebExceptionStatus.ProtocolError);
+            }
         }
     }
 }
