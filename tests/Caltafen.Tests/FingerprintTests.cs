@@ -357,6 +357,7 @@ namespace Caltafen.Tests
             Start($"caltafenfingerprint://enroll?stsUrl=http%3A%2F%2F127.0.0.1%3A{FreePort()}&userId={Guid.NewGuid()}", extras);
             Answer("y");
             Until(() => _server.IsEnrolled(user.UserId));
+            Shown<FingerprintAuthenticationView>();
 
             var next = _server.Enroll();
             var browserExtras = new Bundle();
