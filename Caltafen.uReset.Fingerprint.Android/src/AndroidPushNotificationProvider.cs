@@ -8,8 +8,8 @@ using Firebase.Messaging;
 using Caltafen.uReset.Mobile.Services;
 using Caltafen.uReset.Mobile.Services.Interface;
 
-[assembly: Xamarin.Forms.Dependency(typeof(Caltafen.uReset.Fingerprint.Android._lib.AndroidPushNotificationProvider))]
-namespace Caltafen.uReset.Fingerprint.Android._lib
+[assembly: Xamarin.Forms.Dependency(typeof(Caltafen.uReset.Fingerprint.Android.AndroidPushNotificationProvider))]
+namespace Caltafen.uReset.Fingerprint.Android
 {
     public class AndroidPushNotificationProvider : IPushNotificationProvider
     {
@@ -26,10 +26,10 @@ namespace Caltafen.uReset.Fingerprint.Android._lib
             {
                 try
                 {
-                    var t = (await FirebaseMessaging.Instance.GetToken().AsAsync()).ToString();
+                    var token = (await FirebaseMessaging.Instance.GetToken().AsAsync()).ToString();
 
                     Tracer.Instance.LogMessage("Push notification is enabled.");
-                    return t;
+                    return token;
                 }
                 catch (Exception ex)
                 {
