@@ -64,22 +64,22 @@ namespace Caltafen.uReset.Authenticator
         {
             Tracer.Instance.LogMessage("Enter StartAuthentication");
             var authenticatorNavigationController = MobileApplicationServices<AuthenticatorSettings>.Instance.NavigationController as AuthenticatorNavigationController;
-            var generateCodeViewin = MobileApplicationServices<AuthenticatorSettings>.Instance.NavigationController.Views[ViewType.GenerateCodeView];
+            var generateCodeView = MobileApplicationServices<AuthenticatorSettings>.Instance.NavigationController.Views[ViewType.GenerateCodeView];
             var currentMainPage = ((NavigationPage) MainPage).CurrentPage;
             var startPage = authenticatorNavigationController?.InitialStartPage;
             // If the current page is already the code view, it is not rebuilt; OnResume reloads it
             // on iOS instead.
-            if (startPage != generateCodeViewin && currentMainPage == generateCodeViewin)
+            if (startPage != generateCodeView && currentMainPage == generateCodeView)
             {
                 Tracer.Instance.LogMessage("App is started on generate code but has been navigated to setup page");
                 _shouldForceLoad = true;
             }            
-            if (startPage == generateCodeViewin && currentMainPage == generateCodeViewin)
+            if (startPage == generateCodeView && currentMainPage == generateCodeView)
             {
                 Tracer.Instance.LogMessage("App started on setupPage and is currently on setup page");
                 _shouldForceLoad = true;
             }            
-            if (startPage == generateCodeViewin && currentMainPage != generateCodeViewin)
+            if (startPage == generateCodeView && currentMainPage != generateCodeView)
             {
                 Tracer.Instance.LogMessage("App is started on setup page but is currently on another page");
                 var logView = MobileApplicationServices<AuthenticatorSettings>.Instance.NavigationController.Views[ViewType.LogView];
@@ -90,7 +90,7 @@ namespace Caltafen.uReset.Authenticator
                 authenticatorNavigationController?.InitializeForView(ViewType.GenerateCodeView);
                 MainPage = MobileApplicationServices<AuthenticatorSettings>.Instance.NavigationController.GetNavigationPage();
             }
-            if (startPage != generateCodeViewin && currentMainPage != generateCodeViewin)
+            if (startPage != generateCodeView && currentMainPage != generateCodeView)
             {
                 Tracer.Instance.LogMessage("App is not started on setup page and is currently on another page");
                 authenticatorNavigationController?.InitializeForView(ViewType.GenerateCodeView);
@@ -112,20 +112,20 @@ namespace Caltafen.uReset.Authenticator
             var setupVm = MobileApplicationServices<AuthenticatorSettings>.Instance.ViewModelResolver.GetViewModel(ViewType.SetupView) as SetupVm;
             setupVm?.SetParameterizedEnrollmentInformation(enrollmentInformation);
             var authenticatorNavigationController = MobileApplicationServices<AuthenticatorSettings>.Instance.NavigationController as AuthenticatorNavigationController;
-            var setupViewin = MobileApplicationServices<AuthenticatorSettings>.Instance.NavigationController.Views[ViewType.SetupView];
+            var setupView = MobileApplicationServices<AuthenticatorSettings>.Instance.NavigationController.Views[ViewType.SetupView];
             var currentMainPage = ((NavigationPage) MainPage).CurrentPage;
             var startPage = authenticatorNavigationController?.InitialStartPage;
-            if (startPage != setupViewin && currentMainPage == setupViewin)
+            if (startPage != setupView && currentMainPage == setupView)
             {
                 Tracer.Instance.LogMessage("App is started on generate code but has been navigated to setup page");
                 _shouldForceLoad = true;
             }            
-            if (startPage == setupViewin && currentMainPage == setupViewin)
+            if (startPage == setupView && currentMainPage == setupView)
             {
                 Tracer.Instance.LogMessage("App started on setupPage and is currently on setup page");
                 _shouldForceLoad = true;
             }            
-            if (startPage == setupViewin && currentMainPage != setupViewin)
+            if (startPage == setupView && currentMainPage != setupView)
             {
                 Tracer.Instance.LogMessage("App is started on setup page but is currently on another page");
                 var logView = MobileApplicationServices<AuthenticatorSettings>.Instance.NavigationController.Views[ViewType.LogView];
@@ -133,7 +133,7 @@ namespace Caltafen.uReset.Authenticator
                 authenticatorNavigationController?.InitializeForView(ViewType.SetupView);
                 MainPage = MobileApplicationServices<AuthenticatorSettings>.Instance.NavigationController.GetNavigationPage();
             }
-            if (startPage != setupViewin && currentMainPage != setupViewin)
+            if (startPage != setupView && currentMainPage != setupView)
             {
                 Tracer.Instance.LogMessage("App is not started on setup page and is currently on another page");
                 authenticatorNavigationController?.InitializeForView(ViewType.SetupView);

@@ -12,14 +12,14 @@ namespace Caltafen.uReset.Authenticator
         /// its state lasts across navigations.
         /// </summary>
         private readonly Dictionary<ViewType, ViewModelBase<AuthenticatorSettings>> _viewModels = new Dictionary<ViewType, ViewModelBase<AuthenticatorSettings>>();
-        public AuthenticatorViewModelResolver(MobileApplicationServices<AuthenticatorSettings> services, AuthenticatorSettings settingsLoader, IHmacSha1Hasher hmacSha1Hasher,  IQrCodeScanner qrCodeScanner, ICopyToClipboard copyToClipboard , IVersionProvider versionProvider)
+        public AuthenticatorViewModelResolver(MobileApplicationServices<AuthenticatorSettings> services, AuthenticatorSettings settings, IHmacSha1Hasher hmacSha1Hasher,  IQrCodeScanner qrCodeScanner, ICopyToClipboard copyToClipboard , IVersionProvider versionProvider)
         {
             try
             {
-                _viewModels.Add(ViewType.SetupView, new SetupVm(services, settingsLoader, hmacSha1Hasher, qrCodeScanner));
-                _viewModels.Add(ViewType.GenerateCodeView, new CodeVm(services, settingsLoader, hmacSha1Hasher, copyToClipboard));
-                _viewModels.Add(ViewType.EnrollmentInformationView, new InfoVm(services, settingsLoader, versionProvider));
-                _viewModels.Add(ViewType.LogView, new LogVm(services, settingsLoader));
+                _viewModels.Add(ViewType.SetupView, new SetupVm(services, settings, hmacSha1Hasher, qrCodeScanner));
+                _viewModels.Add(ViewType.GenerateCodeView, new CodeVm(services, settings, hmacSha1Hasher, copyToClipboard));
+                _viewModels.Add(ViewType.EnrollmentInformationView, new InfoVm(services, settings, versionProvider));
+                _viewModels.Add(ViewType.LogView, new LogVm(services, settings));
             }
             catch (Exception e)
             {

@@ -20,7 +20,7 @@ namespace Caltafen.uReset.Authenticator
         {
             _qrCodeScanner = qrCodeScanner;
             _otpGenerator = new OneTimePasswordGenerator(hasher);
-            ScanQrCodeCommand = new AsyncRelayCommand(ScanQrCodeCode);
+            ScanQrCodeCommand = new AsyncRelayCommand(ScanQrCode);
             SetEnterSecretModeCommand = new Command(SetEnterSecretMode);
             SaveSecretCommand = new AsyncRelayCommand(SaveSecretAndNavigate);
         }
@@ -105,7 +105,7 @@ namespace Caltafen.uReset.Authenticator
             await Navigation.Navigate(ViewType.GenerateCodeView);
         }
 
-        private async Task ScanQrCodeCode()
+        private async Task ScanQrCode()
         {
             try
             {

@@ -146,9 +146,9 @@ namespace Caltafen.uReset.Fingerprint.Android
 
         private int PixelToDP(int pixel)
         {
-            var dendity = Resources.DisplayMetrics.Density;
+            var density = Resources.DisplayMetrics.Density;
             // Adding 0.5 rounds to the nearest pixel, e.g. 23 dp at density 2.625 gives 60 px.
-            return (int) (pixel * dendity + 0.5f);
+            return (int) (pixel * density + 0.5f);
         }
     }
 }

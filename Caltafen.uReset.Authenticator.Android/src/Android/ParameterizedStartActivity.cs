@@ -55,10 +55,10 @@ namespace Caltafen.uReset.Authenticator.Android
             if (extras != null)
             {
                 Mobile.Services.Tracer.Instance.LogMessage("Intent extra is not null");
-                string s = extras.GetString("secret");
-                if(!string.IsNullOrWhiteSpace(s))
+                string secretExtra = extras.GetString("secret");
+                if(!string.IsNullOrWhiteSpace(secretExtra))
                 {
-                    secret = s;
+                    secret = secretExtra;
                     Mobile.Services.Tracer.Instance.LogMessage("secret received from intent extras");
                 }
             }
