@@ -20,8 +20,7 @@ namespace Caltafen.uReset.Authenticator
             // Initialize must run before the Instance lookup on the next line, which reads the
             // persister back through the shared services object.
             MobileApplicationServices<AuthenticatorSettings>.Initialize(isolatedStoragePersister);
-            var authenticatorLoader = MobileApplicationServices<AuthenticatorSettings>.Instance.IsolatedStoragePersister;
-            var settings = authenticatorLoader.Load();          
+            var settings = MobileApplicationServices<AuthenticatorSettings>.Instance.IsolatedStoragePersister.Load();          
             // All view models share this one settings object, so a secret saved by SetupVm is seen
             // by CodeVm without reloading.
             var viewModelResolver = new AuthenticatorViewModelResolver(MobileApplicationServices<AuthenticatorSettings>.Instance, settings,hmacSha1Hasher, qrCodeScanner, copyToClipboard, versionProvider);

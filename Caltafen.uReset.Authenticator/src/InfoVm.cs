@@ -35,13 +35,13 @@ namespace Caltafen.uReset.Authenticator
 
         public ICommand EnableLogViewCommand { get; }
 
-        protected override async System.Threading.Tasks.Task GoBack()
+        protected override async Task GoBack()
         {
             Tracer.Instance.LogMessage("Moving back from " + GetType().Name);
             await Navigation.MoveBack();
         }
 
-        protected override async System.Threading.Tasks.Task GoNext()
+        protected override async Task GoNext()
         {
             Tracer.Instance.LogMessage("Moving next from " + GetType().Name);
             await Navigation.Navigate(ViewType.LogView);            

@@ -32,7 +32,7 @@ namespace Caltafen.uReset.Fingerprint.Android
         private static int ConvertPixelsToDp(float pixelValue, Context context)
         {
             var density = context.Resources.DisplayMetrics.Density;
-            return (int)((pixelValue) / density);
+            return (int)(pixelValue / density);
         }
     }
 }

@@ -17,12 +17,12 @@ namespace Caltafen.uReset.Fingerprint.Android
         {
             var lifecycleState = GetLifecycleState();
             Tracer.Instance.LogMessage(
-                $"Android - Lifecycle state: {lifecycleState}, have to be '{(global::AndroidX.Lifecycle.Lifecycle.State.Resumed)}' in order to start Biometrics authentication.");
+                $"Android - Lifecycle state: {lifecycleState}, have to be '{Lifecycle.State.Resumed}' in order to start Biometrics authentication.");
 
             var numberOfTries = 0;
             // Polls every 100 ms and gives up after 22 checks, about 2.1 seconds in all, because
             // the counter is tested before it grows.
-            while (lifecycleState != global::AndroidX.Lifecycle.Lifecycle.State.Resumed)
+            while (lifecycleState != Lifecycle.State.Resumed)
             {
                 if (numberOfTries > RetryCounter)
                 {

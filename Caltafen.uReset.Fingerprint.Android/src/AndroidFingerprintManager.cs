@@ -30,7 +30,7 @@ namespace Caltafen.uReset.Fingerprint.Android
         /// <summary>
         /// Passed as the authenticator mask to CanAuthenticate.
         /// </summary>
-        private const int WeakBiometricAuthenticators = 255;
+        private const int WeakBiometricAuthenticators = BiometricManager.Authenticators.BiometricWeak;
 
         private global::Android.OS.CancellationSignal _cancellationSignal;
         private KeyStore _keyStore;
@@ -112,8 +112,7 @@ namespace Caltafen.uReset.Fingerprint.Android
                     return string.Empty;
                 }
 
-                var result = await StartBiometricAuthentication(dataToSign, authCallbackVm, signature, isAuthenticationSignature, _cancellationSignal);
-                return result;
+                return await StartBiometricAuthentication(dataToSign, authCallbackVm, signature, isAuthenticationSignature, _cancellationSignal);
             }
             catch (UnableToRecognizeFingerprintException)
             {
@@ -155,7 +154,7 @@ namespace Caltafen.uReset.Fingerprint.Android
                 var signature = GetSignature();
                 _keyStore.Load(null);
 
-                var keyEntry = (KeyStore.PrivateKeyEntry)_keyStore.GetEntry("CaltafenFingerprintKeyPair", null);
+                var keyEntry = (KeyStore.PrivateKeyEntry)_keyStore.GetEntry(AndroidFingerprintConstants.KeyName, null);
                 signature.InitSign(keyEntry?.PrivateKey);
                 tcs.SetResult(signature);
             });
@@ -215,7 +214,7 @@ namespace Caltafen.uReset.Fingerprint.Android
         {
             try
             {
-                return Signature.GetInstance("SHA256withRSA");
+                return Signature.GetInstance(AndroidFingerprintConstants.Sha256WithRsa);
             }
             catch (KeyStoreException e)
             {
@@ -255,7 +254,7 @@ namespace Caltafen.uReset.Fingerprint.Android
 
                 // Generating again under the same alias replaces the earlier key pair, so any
                 // public key sent before no longer matches.
-                var builder = new KeyGenParameterSpec.Builder("CaltafenFingerprintKeyPair", KeyStorePurpose.Sign)
+                var builder = new KeyGenParameterSpec.Builder(AndroidFingerprintConstants.KeyName, KeyStorePurpose.Sign)
                     .SetDigests(KeyProperties.DigestSha256, KeyProperties.DigestSha512)
                     .SetUserAuthenticationRequired(true)
                     .SetSignaturePaddings(KeyProperties.SignaturePaddingRsaPkcs1)
@@ -281,7 +280,7 @@ namespace Caltafen.uReset.Fingerprint.Android
         {
             // The keystore makes a self-signed certificate for the generated key, and it holds the
             // public key.
-            var rootCert = _keyStore.GetCertificate("CaltafenFingerprintKeyPair");
+            var rootCert = _keyStore.GetCertificate(AndroidFingerprintConstants.KeyName);
             return Convert.ToBase64String(rootCert.GetEncoded());
         }
     }

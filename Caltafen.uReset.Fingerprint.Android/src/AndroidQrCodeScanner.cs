@@ -43,7 +43,7 @@ namespace Caltafen.uReset.Fingerprint.Android
             }
 
             // A cancelled scan returns null, which becomes an empty text marked as not a QR code.
-            return scanResult == null ? new(string.Empty, false) : new(scanResult.Text, (scanResult?.BarcodeFormat ?? 0) == BarcodeFormat.QR_CODE);
+            return scanResult == null ? new(string.Empty, false) : new(scanResult.Text, scanResult.BarcodeFormat == BarcodeFormat.QR_CODE);
         }
 
         /// <summary>
@@ -62,7 +62,7 @@ namespace Caltafen.uReset.Fingerprint.Android
                 PermissionRequester.CameraRequestCompletionSource = new TaskCompletionSource<bool>();
                 ActivityCompat.RequestPermissions(MainActivity.Instance,
                     new[] { global::Android.Manifest.Permission.Camera },
-                    0);
+                    (int)PermissionRequestCode.CameraScan);
 
                 await PermissionRequester.CameraRequestCompletionSource.Task.ConfigureAwait(false);
 

@@ -35,7 +35,7 @@ namespace Caltafen.uReset.Fingerprint.Android
             }
 
             var interactive = powerManager?.IsInteractive;
-            if (!interactive.HasValue || interactive!.Value)
+            if (!interactive.HasValue || interactive.Value)
             {
                 Log.Verbose("Caltafen", "The screen is on, do not aquire a Wake Lock");
                 base.HandleIntent(p0);

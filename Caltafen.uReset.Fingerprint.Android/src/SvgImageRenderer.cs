@@ -65,11 +65,9 @@ namespace Caltafen.uReset.Fingerprint.Android
                 var width = metrics.Bounds.Width();
                 var height = metrics.Bounds.Height();
 
-                int windowWidth = width;
-
                 if (FormsControl.IsLazorImage)
                 {
-                    var dpWidth = ConvertPixelsToDp(windowWidth);
+                    var dpWidth = ConvertPixelsToDp(width);
                     // Example: a 360 dp window gives a 260 dp by 23 dp strip.
                     FormsControl.WidthRequest = dpWidth - 100;
                     var dpHeight = (int) (dpWidth * 0.064);
@@ -78,7 +76,7 @@ namespace Caltafen.uReset.Fingerprint.Android
 
                 if (FormsControl.IsLogoImage)
                 {
-                    var dpWidth = ConvertPixelsToDp(windowWidth) * 0.75;
+                    var dpWidth = ConvertPixelsToDp(width) * 0.75;
                     FormsControl.WidthRequest = dpWidth;
                     FormsControl.HeightRequest = dpWidth * 0.087;
                 }
@@ -87,7 +85,7 @@ namespace Caltafen.uReset.Fingerprint.Android
                 {
                     // The height follows the SVG's own aspect ratio; a zero-width graphic would
                     // divide by zero.
-                    var dpWidth = ConvertPixelsToDp(windowWidth) * 0.1;
+                    var dpWidth = ConvertPixelsToDp(width) * 0.1;
                     FormsControl.WidthRequest = dpWidth;
                     var aspectRatio = graphic.Size.Height / graphic.Size.Width;
                     FormsControl.HeightRequest = dpWidth * aspectRatio;
@@ -140,8 +138,7 @@ namespace Caltafen.uReset.Fingerprint.Android
 
         private int ConvertPixelsToDp(float pixelValue)
         {
-            var dp = (int) (pixelValue / Resources.DisplayMetrics.Density);
-            return dp;
+            return (int) (pixelValue / Resources.DisplayMetrics.Density);
         }
 
         private int PixelToDP(int pixel)

@@ -39,7 +39,7 @@ namespace Caltafen.uReset.Mobile.Services
             {
                 // An AggregateException is unwrapped to its first inner exception, or kept as is
                 // when that is null.
-                var exFinal = ex is AggregateException ? (ex as AggregateException)?.InnerException ?? ex : ex;
+                var exFinal = (ex as AggregateException)?.InnerException ?? ex;
                 Tracer.Instance.LogMessage($"An unhandled exception occurred on Execute in Command. '{exFinal.GetType()}':'{exFinal.Message}'\r\n\r\n{exFinal.StackTrace}");
             }
         }

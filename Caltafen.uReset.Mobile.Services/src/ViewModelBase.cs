@@ -33,8 +33,7 @@ namespace Caltafen.uReset.Mobile.Services
         public virtual void OnLoad()
         {
             Tracer.Instance.LogMessage($"Loading {GetType().Name}");
-            var loadData = IsolatedStoragePersister.Load();
-            Data = loadData;
+            Data = IsolatedStoragePersister.Load();
         }
 
         /// <summary>

@@ -17,7 +17,6 @@ namespace Caltafen.uReset.Fingerprint
         /// </summary>
         public override void Initialize(FingerprintSettings data, IViewModelResolver<FingerprintSettings> viewModelResolver)
         {
-            var settings = data;
             Views.Add(ViewType.FingerprintInformationView, new FingerprintInformationView(viewModelResolver));
             Views.Add(ViewType.FingerprintEnrollmentView, new FingerprintEnrollmentView(viewModelResolver));
             Views.Add(ViewType.FingerprintAuthenticationView, new FingerprintAuthenticationView(viewModelResolver));
@@ -27,7 +26,7 @@ namespace Caltafen.uReset.Fingerprint
 
             // A missing or empty Url means the device is not enrolled yet (compare
             // FingerprintSettings.IsEnrolled), so the user starts at enrolment.
-            if (string.IsNullOrEmpty(settings?.Url))
+            if (string.IsNullOrEmpty(data?.Url))
             {
                 startView = Views[ViewType.FingerprintEnrollmentView];
                 PageStack.Add(ViewType.FingerprintEnrollmentView);
@@ -59,9 +58,7 @@ namespace Caltafen.uReset.Fingerprint
             Views.Add(ViewType.FingerprintAuthenticationView, new FingerprintAuthenticationView(viewModelResolver));
             Views.Add(ViewType.FingerprintLogView, new FingerprintLogView(viewModelResolver));
 
-            ContentPage startView;
-            
-            startView = Views[ViewType.FingerprintEnrollmentView];
+            var startView = Views[ViewType.FingerprintEnrollmentView];
             // InitialStartPage is not set on this path, so it keeps whatever value it had before.
             PageStack.Add(ViewType.FingerprintEnrollmentView);
 

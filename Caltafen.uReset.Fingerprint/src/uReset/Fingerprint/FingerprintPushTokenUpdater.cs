@@ -26,7 +26,7 @@ namespace Caltafen.uReset.Fingerprint
                     Tracer.Instance.LogMessage("Token has refreshed, Old Token: " + oldToken + ", new token: " + newToken);
 
                     // Token has changed, need to post to server
-                    if (!(oldToken.Equals(newToken)))
+                    if (!oldToken.Equals(newToken))
                     {
                         Tracer.Instance.LogMessage("Resolve the web api client");
                         var webApiClient = DependencyService.Get<IWebApiClient>();

@@ -57,8 +57,7 @@ namespace Caltafen.uReset.Fingerprint
                     {
                         var sr = new StreamReader(stream);
                         var serializedItem = await sr.ReadToEndAsync();
-                        var fromString = JsonConvert.DeserializeObject<TOut>(serializedItem);
-                        return fromString;
+                        return JsonConvert.DeserializeObject<TOut>(serializedItem);
                     }
                 }
             }
@@ -101,8 +100,7 @@ namespace Caltafen.uReset.Fingerprint
                     {
                         var sr = new StreamReader(stream);
                         var serializedItem = await sr.ReadToEndAsync();
-                        var deserializeFromString = JsonConvert.DeserializeObject<T>(serializedItem);
-                        return deserializeFromString;
+                        return JsonConvert.DeserializeObject<T>(serializedItem);
                     }
                 }
             }

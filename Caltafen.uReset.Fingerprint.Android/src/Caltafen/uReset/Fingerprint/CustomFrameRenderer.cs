@@ -73,8 +73,7 @@ namespace Caltafen.uReset.Fingerprint
         private int ConvertPixelsToDp(float pixelValue)
         {
             // Truncates rather than rounds, so 1079 px at density 3 gives 359 dp.
-            var dp = (int) (pixelValue / Resources.DisplayMetrics.Density);
-            return dp;
+            return (int) (pixelValue / Resources.DisplayMetrics.Density);
         }
     }
 }
