@@ -37,7 +37,7 @@ namespace Caltafen.uReset.Fingerprint.Android
                 // activity closes.
                 await AndroidFingerprintApplicationHelper.WaitToAppIsInCorrectLifecycleState();
             }
-            catch (System.Exception e)
+            catch (System.Exception)
             {
                 throw new QrCodeScannerException();
             }

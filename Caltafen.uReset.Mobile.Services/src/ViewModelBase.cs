@@ -37,7 +37,8 @@ namespace Caltafen.uReset.Mobile.Services
         }
 
         /// <summary>
-        /// These read through Services on every access, so nothing is cached here.
+        /// Settings is the data last loaded; Navigation and IsolatedStoragePersister read through
+        /// Services on every access.
         /// </summary>
         protected T Settings => Data;
         protected NavigationControllerBase<T> Navigation => Services.NavigationController;

@@ -17,12 +17,12 @@ namespace Caltafen.Fingerprint.Models
             DeviceId = deviceId;
         }
 
-        public string OldToken { get; set; }
-        public string NewToken { get; set; }
-        public Guid TransientUserId { get; set; }
         /// <summary>
         /// Old token is sent so the server can match the existing registration before replacing it.
         /// </summary>
+        public string OldToken { get; set; }
+        public string NewToken { get; set; }
+        public Guid TransientUserId { get; set; }
         public string DeviceId { get; set; }
     }
 }
