@@ -77,7 +77,7 @@ namespace Caltafen.uReset.Fingerprint
 			
 			// The bar text is forced to white only on iOS; the other platforms keep their default
 			// colour.
-			if (Device.RuntimePlatform == "iOS")
+			if (Device.RuntimePlatform == Device.iOS)
 				MainPage.SetValue(NavigationPage.BarTextColorProperty, Xamarin.Forms.Color.White);
 		}
 
@@ -164,7 +164,7 @@ namespace Caltafen.uReset.Fingerprint
 			}
 
 
-			if (Device.RuntimePlatform == "iOS")
+			if (Device.RuntimePlatform == Device.iOS)
 				MainPage.SetValue(NavigationPage.BarTextColorProperty, Xamarin.Forms.Color.White);
 		}
 
@@ -217,7 +217,7 @@ namespace Caltafen.uReset.Fingerprint
 				MainPage = MobileApplicationServices<FingerprintSettings>.Instance.NavigationController.GetNavigationPage();
             }
             
-			if (Device.RuntimePlatform == "iOS")
+			if (Device.RuntimePlatform == Device.iOS)
 				MainPage.SetValue(NavigationPage.BarTextColorProperty, Xamarin.Forms.Color.White);
 		}
 		
@@ -234,7 +234,7 @@ namespace Caltafen.uReset.Fingerprint
 
 		    // Only Android passes sleep on to the authentication view, and only while it is the
 		    // page on screen.
-		    if (Device.RuntimePlatform == "Android")
+		    if (Device.RuntimePlatform == Device.Android)
 		    {
 		        var authenticationView = MobileApplicationServices<FingerprintSettings>.Instance.
                     NavigationController.Views[ViewType.FingerprintAuthenticationView] as FingerprintAuthenticationView;
@@ -253,7 +253,7 @@ namespace Caltafen.uReset.Fingerprint
 
             // The flag is cleared before reloading, so the forced load happens once per link. The
             // enrollment view takes priority over authentication.
-            if (_shouldForceLoad && Device.RuntimePlatform == "iOS")
+            if (_shouldForceLoad && Device.RuntimePlatform == Device.iOS)
             {
                 _shouldForceLoad = false;
 
@@ -274,7 +274,7 @@ namespace Caltafen.uReset.Fingerprint
                 }
             }
 			
-		    if (Device.RuntimePlatform == "Android")
+		    if (Device.RuntimePlatform == Device.Android)
 		    {
 		        var authenticationView = MobileApplicationServices<FingerprintSettings>.Instance.
 		            NavigationController.Views[ViewType.FingerprintAuthenticationView] as FingerprintAuthenticationView;

@@ -682,7 +682,7 @@ namespace Caltafen.uReset.Fingerprint
                 challengeLength > 10 ||
                 !challenge.ToCharArray().All(Char.IsDigit))
             {
-                throw new AuthenticationNumberChallengeValidationException($"Fingerprint parsing error. Number challenge of invalid length or does not consists of digits only: challenge: {challenge}, accepted challenge length: {10}");
+                throw new AuthenticationNumberChallengeValidationException($"Fingerprint parsing error. Number challenge of invalid length or does not consists of digits only: challenge: {challenge}, accepted challenge length: 10");
             }
 
             return challenge;
@@ -698,7 +698,7 @@ namespace Caltafen.uReset.Fingerprint
             {
                 Tracer.Instance.LogMessage($"Unknown challenge data format: {challenge}, length: {challenge.Length}");
                 throw new AuthenticationQrCodeChallengeValidationException($"Fingerprint validation error. Unexpected number challenge length: {challengeLength}." +
-                    $"accepted challenge length: {64}");
+                    "accepted challenge length: 64");
             }
 
             return challenge;
