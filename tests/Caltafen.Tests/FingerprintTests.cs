@@ -145,7 +145,8 @@ namespace Caltafen.Tests
             _server.OpenSignIn(userId, ChallengeType.None);
             Input("tap Back");
             Answer("c");
-            Until(() => _server.SignInOutcome(userId) == "Rejected");
+            Shows("You have rejected the authentication request.");
+            Assert.Equal("Rejected", _server.SignInOutcome(userId));
 
             _server.OpenSignIn(userId, ChallengeType.None);
             Input("tap Back");
